@@ -120,9 +120,10 @@ namespace SquirrelReleaseHelperStandard
             update.StartInfo.RedirectStandardOutput = true;
             using (Process exeProcess = update)
             {
-                // Output is redirected but never read here; a large output could fill the pipe and
+                // Output is redirected, so it is read to its end and dropped; a full pipe would
                 // block WaitForExit.
                 exeProcess.Start();
+                exeProcess.StandardOutput.ReadToEnd();
                 
                 exeProcess.WaitForExit();
 
@@ -190,8 +191,8 @@ namespace SquirrelReleaseHelperStandard
                     // lines are lost.
                     exeProcess.BeginOutputReadLine();
 
-                    // Exceptions thrown inside the task, including from the callbacks, are not
-                    // observed and finished is then never called.
+                    // An exception thrown inside the task, such as a failed start, reaches finished
+                    // as a failure through the continuation below.
                     exeProcess.WaitForExit();
                     if (exeProcess.ExitCode == 0)
                         finished(new OperationResult());
@@ -199,6 +200,7 @@ namespace SquirrelReleaseHelperStandard
                         finished(new OperationResult(false, "Retuncode from update.exe was not 0"));
                 }
             });
+            updateTask.ContinueWith(task => finished(new OperationResult(false, task.Exception.InnerException.Message)), TaskContinuationOptions.OnlyOnFaulted);
         }
     }
 }

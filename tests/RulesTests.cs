@@ -23,7 +23,7 @@ namespace SquirrelReleaseHelperStandard.Tests
         [Theory]
         [InlineData("1.9.0", "1.10.0", true)]
         [InlineData("1.2.0", "1.2.0", false)]
-        [InlineData("1.10", "1.9-beta", true)]
+        [InlineData("1.10", "1.9-beta", false)]
         public void NewVersionAvailableComparesNumbersElseText(string current, string future, bool expected)
         {
             var parameter = new CheckUpdateReturnParameter { CurrentVersion = current, FutureVersion = future };

@@ -71,6 +71,11 @@ namespace SquirrelReleaseHelperStandard.Tests
             var result = await finished.Task.WaitAsync(TimeSpan.FromMinutes(1));
             Assert.True(result.Successful, result.Message);
             Assert.Equal(new[] { 50, 100 }, percentages);
+
+            File.SetUnixFileMode(Path.Combine(_root, "Update.exe"), UnixFileMode.UserRead);
+            var failed = new TaskCompletionSource<OperationResult>();
+            new SquirrelUpdateHelper(Feed).UpdateWithProgress(progress => { }, failed.SetResult);
+            Assert.False((await failed.Task.WaitAsync(TimeSpan.FromMinutes(1))).Successful);
         }
 
         [Fact]

@@ -18,11 +18,12 @@ namespace SquirrelReleaseHelperStandard.Model
         {
             get
             {
-                // Numeric compare when both parse, so "1.10.0" is newer than "1.9.0".
-                if (Version.TryParse(CurrentVersion, out var current) && Version.TryParse(FutureVersion, out var future))
+                // Numeric compare of the part before a pre-release suffix when both parse and differ,
+                // so "1.10.0" and "1.10.0-beta" are newer than "1.9.0".
+                if (Version.TryParse(CurrentVersion?.Split('-')[0], out var current) && Version.TryParse(FutureVersion?.Split('-')[0], out var future) && current != future)
                     return current < future;
-                // Fallback compares text ordinally, so "1.10" sorts before "1.9"; a null version
-                // sorts lowest.
+                // Fallback compares text ordinally, for equal numbers with other suffixes or text that
+                // doesn't parse; a null version sorts lowest.
                 return string.CompareOrdinal(CurrentVersion, FutureVersion) < 0;
             }
         }
